@@ -1,0 +1,8 @@
+namespace ICSharpCode.SharpZipLib.Zip
+{
+	public enum CompressionMethod
+	{
+		Stored = 0,
+		Deflated = 8,
+	}
+}

@@ -1,0 +1,4 @@
+namespace Tst
+{
+	public delegate void TstDictionaryEntryEventHandler(object sender, TstDictionaryEntryEventArgs e);
+}
