@@ -26,6 +26,7 @@ namespace installHorizons
 		private System.Windows.Forms.Label lblTipsNorm;
 		private System.Windows.Forms.Label label1;
 		private bool complete;
+		private bool closed;
 
 		private System.ComponentModel.Container components = null;
 		private string horizonsRegKeyName = @"Software\PrireLio\Horizons";
@@ -155,6 +156,11 @@ namespace installHorizons
 		//de-Initialize form ui objects
 		private void Form1_Close()
 		{
+			// Application.Exit disposes the form, and Dispose calls this again.
+			if (closed)
+				return;
+			closed = true;
+
 			// Aborting ends the rotation loop before the application exits.
 			if (Thdgraphic != null)
 				if (Thdgraphic.IsAlive)
@@ -272,7 +278,7 @@ namespace installHorizons
 					pb1.Image = (System.Drawing.Image) resources.GetObject("pb29.Image");
 					break;
 				case 30:
-					pb1.Image = (System.Drawing.Image) resources.GetObject("pb20.Image");
+					pb1.Image = (System.Drawing.Image) resources.GetObject("pb30.Image");
 					break;
 				case 31:
 					pb1.Image = (System.Drawing.Image) resources.GetObject("pb31.Image");

@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using SymeDor;
+using Xunit;
+
+namespace HorizonsTests
+{
+    // One patch run against a local FTP server; the tests below check what it left.
+    public class PatchRun : IDisposable
+    {
+        public readonly string Dir = Files.TempDir();
+        public readonly string Game;
+        public readonly List<string> Statuses;
+        public readonly object FailedFlag;
+        public readonly int QueueLeft;
+
+        public PatchRun()
+        {
+            Game = Path.Combine(Dir, "Horizons");
+            using (RegistryGuard registry = new RegistryGuard())
+            using (FtpServer server = new FtpServer())
+            {
+                Patcher.LayOut(server.Root, "keep.cfg\r\n", "",
+                    new Served(@"data\plain.bin", "served plain"),
+                    new Served(@"data\packed.bin", "served only zipped", zipped: true),
+                    new Served("wrongsize.bin", "the longer server copy"),
+                    new Served("keep.cfg", "server settings"),
+                    new Served("samecrc.bin", "SERVER", listed: "client"),
+                    new Served("othercrc.bin", "server"),
+                    new Served(@"..\outside.bin", "outside"));
+                File.WriteAllText(Path.Combine(server.Root, "outside.bin"), "outside");
+                Local("wrongsize.bin", "short");
+                Local("keep.cfg", "mine");
+                Local("samecrc.bin", "client");
+                Local("othercrc.bin", "client");
+                registry.Set("", Dir + @"\Horizons");
+
+                HorizonsLauncher launcher = Patcher.AsForm1Does(server.Url);
+                Statuses = Patcher.Run(launcher);
+                update window = (update)Ui.Get(launcher, "NewLaunch");
+                QueueLeft = ((System.Windows.Forms.ListBox)Ui.Get(window, "lbDownload")).Items.Count;
+                FailedFlag = registry.Read(RegistryGuard.Key + @"\version", "failed_full_update");
+            }
+        }
+
+        // A local file whose time differs from the list's by half an hour, so its CRC32 is checked.
+        private void Local(string name, string content)
+        {
+            string path = Path.Combine(Game, name);
+            Directory.CreateDirectory(Game);
+            File.WriteAllText(path, content);
+            File.SetLastWriteTimeUtc(path, DateTime.FromFileTimeUtc(Patcher.RemoteTime).AddMinutes(-30));
+        }
+
+        public string Read(string name)
+        {
+            return File.ReadAllText(Path.Combine(Game, name));
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class PatchTests : IClassFixture<PatchRun>
+    {
+        private PatchRun run;
+
+        public PatchTests(PatchRun run)
+        {
+            this.run = run;
+        }
+
+        [Fact]
+        public void PatchFetchesTheListsAndTheFilesThroughTheWindow()
+        {
+            Assert.Equal("served plain", run.Read("data/plain.bin"));
+            Assert.True(File.Exists(Path.Combine(run.Game, "version_info", "master_file_list")));
+            Assert.Contains("Logging in, please wait...", run.Statuses);
+            Assert.Contains("Now Downloading\n...\\plain.bin ", run.Statuses);
+            Assert.Equal(0, run.QueueLeft);
+            Assert.Null(run.FailedFlag);
+        }
+
+        [Fact]
+        public void AFileServedOnlyZippedIsUnpacked()
+        {
+            Assert.Equal("served only zipped", run.Read("data/packed.bin"));
+            Assert.False(File.Exists(Path.Combine(run.Game, "data", "packed.bin.auc")));
+        }
+
+        [Fact]
+        public void ALocalFileOfTheWrongSizeIsReplaced()
+        {
+            Assert.Equal("the longer server copy", run.Read("wrongsize.bin"));
+        }
+
+        [Fact]
+        public void ANameOnTheNoUpdateListIsLeftAlone()
+        {
+            Assert.Equal("mine", run.Read("keep.cfg"));
+        }
+
+        [Fact]
+        public void SameSizeIsKeptWhenTheCrcMatchesAndFetchedWhenItDiffers()
+        {
+            Assert.Equal("client", run.Read("samecrc.bin"));
+            Assert.Equal("server", run.Read("othercrc.bin"));
+        }
+
+        [Fact]
+        public void APathLeavingTheGameFolderIsRefused()
+        {
+            Assert.False(File.Exists(Path.Combine(run.Dir, "outside.bin")));
+        }
+    }
+}
