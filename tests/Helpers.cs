@@ -162,9 +162,9 @@ namespace HorizonsTests
             }
         }
 
-        public void Set(string name, string value)
+        public void Set(string name, string value, string key = Key)
         {
-            using (RegistryKey rk = Registry.LocalMachine.CreateSubKey(Key))
+            using (RegistryKey rk = Registry.LocalMachine.CreateSubKey(key))
             {
                 rk.SetValue(name, value);
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using SymeDor;
 using Xunit;
@@ -114,6 +115,74 @@ namespace HorizonsTests
         public void APathLeavingTheGameFolderIsRefused()
         {
             Assert.False(File.Exists(Path.Combine(run.Dir, "outside.bin")));
+        }
+    }
+}
+
+namespace HorizonsTests
+{
+    // The rules that stop a patch before it fetches anything; each leaves its message in the window.
+    public class PatchGuardTests
+    {
+        private static List<string> Patch(string folder, string cancelOn, Action<HorizonsLauncher, RegistryGuard> arrange)
+        {
+            string dir = Files.TempDir();
+            using (RegistryGuard registry = new RegistryGuard())
+            using (FtpServer server = new FtpServer())
+            {
+                Patcher.LayOut(server.Root, "", "", new Served("plain.bin", "served plain"));
+                registry.Set("", dir + @"\" + folder);
+                Directory.CreateDirectory(Path.Combine(dir, folder));
+                HorizonsLauncher launcher = Patcher.AsForm1Does(server.Url);
+                arrange(launcher, registry);
+                List<string> statuses = Patcher.Run(launcher, cancelOn);
+                Assert.False(File.Exists(Path.Combine(dir, folder, "plain.bin")));
+                return statuses;
+            }
+        }
+
+        [Fact]
+        public void CancelInTheWindowEndsThePatch()
+        {
+            List<string> statuses = Patch("Horizons", "Logging in, please wait...", delegate { });
+            Assert.Contains("Artifact Update was canceled by the user.", statuses);
+        }
+
+        [Fact]
+        public void TheNoPatchSwitchSkipsThePatch()
+        {
+            List<string> statuses = Patch("Horizons", null, (launcher, registry) => registry.Set("NoPatch", "1", RegistryGuard.Key + @"\version"));
+            Assert.Contains("Patching has been disabled by a NoPatch registry entry.", statuses);
+        }
+
+        [Fact]
+        public void AGameFolderNotNamedHorizonsIsRefused()
+        {
+            string message = "Horizons needs to be installed to a subfolder named \\Horizons for the updating software to work correctly.\nPlease reinstall Horizons, preferably using the default installation location.";
+            Assert.Contains(message, Patch("Games", message, delegate { }));
+        }
+
+        [Fact]
+        public void TooLittleFreeDiskSpaceStopsThePatch()
+        {
+            string message = "There isn't enough free disk space to patch and/or run the game. \nPlease free up some disk space and try updating again.";
+            Assert.Contains(message, Patch("Horizons", message, (launcher, registry) => launcher.SetMinDiskFreeSpace(int.MaxValue)));
+        }
+
+        [Fact]
+        public void ASecondPatcherIsRefused()
+        {
+            string message = "Only one instance of Horizons Patcher may be running at a time.\nPlease let the previous instance of Horizons Patcher finish before trying to update again.";
+            bool created;
+            using (Mutex running = new Mutex(true, "Launcher-7B6F06A0-00D2-49a3-9D42-1201819A3FD3", out created))
+            {
+                Assert.Contains(message, Patch("Horizons", message, delegate { }));
+                running.ReleaseMutex();
+            }
+            // The refused launcher keeps its handle on the mutex, which would refuse later runs too.
+            FieldInfo kept = typeof(HorizonsLauncher).GetField("patcherMutex", BindingFlags.NonPublic | BindingFlags.Static);
+            ((Mutex)kept.GetValue(null)).Close();
+            kept.SetValue(null, null);
         }
     }
 }

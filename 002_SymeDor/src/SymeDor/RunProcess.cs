@@ -20,7 +20,7 @@ namespace SymeDor
             bat.Close();
 
             ProcessStartInfo info = new ProcessStartInfo("cmd.exe", "/c \"" + batPath + "\"");
-            info.WorkingDirectory = aDir;
+            info.WorkingDirectory = Path.GetFullPath(aDir);
             info.UseShellExecute = false;
             info.CreateNoWindow = true;
             Process.Start(info);
