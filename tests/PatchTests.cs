@@ -16,6 +16,7 @@ namespace HorizonsTests
         public readonly List<string> Statuses;
         public readonly object FailedFlag;
         public readonly int QueueLeft;
+        public readonly System.Drawing.Point Position;
 
         public PatchRun()
         {
@@ -28,19 +29,24 @@ namespace HorizonsTests
                     new Served(@"data\packed.bin", "served only zipped", zipped: true),
                     new Served("wrongsize.bin", "the longer server copy"),
                     new Served("keep.cfg", "server settings"),
+                    new Served(@"launcher\patcher.dll", "the server's patcher"),
                     new Served("samecrc.bin", "SERVER", listed: "client"),
                     new Served("othercrc.bin", "server"),
                     new Served(@"..\outside.bin", "outside"));
                 File.WriteAllText(Path.Combine(server.Root, "outside.bin"), "outside");
                 Local("wrongsize.bin", "short");
                 Local("keep.cfg", "mine");
+                Local("launcher/patcher.dll", "running");
                 Local("samecrc.bin", "client");
                 Local("othercrc.bin", "client");
                 registry.Set("", Dir + @"\Horizons");
+                registry.Set("AltDisplayX", "40");
+                registry.Set("AltDisplayY", "30");
 
                 HorizonsLauncher launcher = Patcher.AsForm1Does(server.Url);
                 Statuses = Patcher.Run(launcher);
                 update window = (update)Ui.Get(launcher, "NewLaunch");
+                Position = window.Location;
                 QueueLeft = ((System.Windows.Forms.ListBox)Ui.Get(window, "lbDownload")).Items.Count;
                 FailedFlag = registry.Read(RegistryGuard.Key + @"\version", "failed_full_update");
             }
@@ -50,7 +56,7 @@ namespace HorizonsTests
         private void Local(string name, string content)
         {
             string path = Path.Combine(Game, name);
-            Directory.CreateDirectory(Game);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, content);
             File.SetLastWriteTimeUtc(path, DateTime.FromFileTimeUtc(Patcher.RemoteTime).AddMinutes(-30));
         }
@@ -82,6 +88,7 @@ namespace HorizonsTests
             Assert.Contains("Logging in, please wait...", run.Statuses);
             Assert.Contains("Now Downloading\n...\\plain.bin ", run.Statuses);
             Assert.Equal(0, run.QueueLeft);
+            Assert.Equal(new System.Drawing.Point(40, 30), run.Position);
             Assert.Null(run.FailedFlag);
         }
 
@@ -99,9 +106,11 @@ namespace HorizonsTests
         }
 
         [Fact]
-        public void ANameOnTheNoUpdateListIsLeftAlone()
+        public void NamesOnTheNoUpdateListAreLeftAlone()
         {
             Assert.Equal("mine", run.Read("keep.cfg"));
+            // launcher\ is one of the names the patcher adds to the server's list.
+            Assert.Equal("running", run.Read("launcher/patcher.dll"));
         }
 
         [Fact]

@@ -973,7 +973,7 @@ namespace SymeDor
 
                     // No matter what came from the no_update_list, we have to add these
                     //Say "Hey, don't update these files, because you NEED them, or bad things could happen with your account, settings, or validity of your install
-                    noDeleteList.Add(AddToList(@"\launcher\"));
+                    noUpdateList.Add(AddToList(@"\launcher\"));
                     noUpdateList.Add(AddToList(@"\stats\"));
                     noUpdateList.Add(AddToList(@"\resources_override\"));
                     noUpdateList.Add(AddToList(@"\logs_old\"));
