@@ -8,15 +8,16 @@ namespace HorizonsTests
 {
     public class DeleteWindowTests
     {
-        // A game folder as a patch leaves it, loaded as HorizonsLauncher loads it. Under Mono the
-        // folder must end in '/' and its files sit at the top (see the README).
+        // A game folder as a patch leaves it, loaded as HorizonsLauncher loads it: the folder is
+        // the registry value Form1 writes, ending in '\'.
         private static void LayOut(string dir)
         {
             Directory.CreateDirectory(Path.Combine(dir, "version_info"));
-            File.WriteAllText(Path.Combine(dir, "version_info", "master_file_list"), "VERSION=1\r\ngame.bin<8<0<0\r\n");
+            Directory.CreateDirectory(Path.Combine(dir, "data"));
+            File.WriteAllText(Path.Combine(dir, "version_info", "master_file_list"), "VERSION=1\r\ngame.bin<8<0<0\r\ndata\\Map.dat<8<0<0\r\n");
             // ClientPrefs.def is also one of the names the window protects by itself.
             File.WriteAllText(Path.Combine(dir, "version_info", "no_delete_list"), "keep.cfg\r\nClientPrefs.def\r\n");
-            foreach (string name in new[] { "game.bin", "keep.cfg", "ClientPrefs.def", "old.bin" })
+            foreach (string name in new[] { "game.bin", "data/map.dat", "keep.cfg", "ClientPrefs.def", "old.bin" })
             {
                 File.WriteAllText(Path.Combine(dir, name), name);
             }
@@ -25,7 +26,7 @@ namespace HorizonsTests
         private static DeleteWindow Load(string dir)
         {
             DeleteWindow window = new DeleteWindow();
-            window.masterFilePathAbs = dir + "/";
+            window.masterFilePathAbs = dir + "\\";
             window.MasterFileList = "master_file_list";
             window.versionpath = @"version_info\";
             window.LoadList(null, null);
@@ -42,12 +43,12 @@ namespace HorizonsTests
                 LayOut(dir);
                 DeleteWindow window = Load(dir);
 
-                Assert.Equal(new[] { Path.Combine(dir, "old.bin") }, ((ListBox)Ui.Get(window, "ListOfFiles")).Items.Cast<string>());
+                Assert.Equal(new[] { "old.bin" }, ((ListBox)Ui.Get(window, "ListOfFiles")).Items.Cast<string>().Select(Path.GetFileName));
                 Assert.True(window.ShowWindow());
                 window.DoDelete();
 
                 Assert.False(File.Exists(Path.Combine(dir, "old.bin")));
-                foreach (string kept in new[] { "game.bin", "keep.cfg", "ClientPrefs.def", "version_info/master_file_list", "version_info/no_delete_list" })
+                foreach (string kept in new[] { "game.bin", "data/map.dat", "keep.cfg", "ClientPrefs.def", "version_info/master_file_list", "version_info/no_delete_list" })
                 {
                     Assert.True(File.Exists(Path.Combine(dir, kept)), kept);
                 }

@@ -234,8 +234,9 @@ namespace SymeDor {
             foreach (string fileName in fileEntries) {
                 // The relative path is found by cutting masterFilePathAbs off the front, so that
                 // path must end with a separator. For example "C:\Game\" and "C:\Game\Logs\a.txt"
-                // give "logs\a.txt". It is lowercased to match the keys made by AddToList.
-                s = (fileName.Substring(masterFilePathAbs.Length, fileName.Length - masterFilePathAbs.Length)).ToLower();
+                // give "logs\a.txt". A '/' (as Mono joins names) is read as '\' and leading ones
+                // dropped. It is lowercased to match the keys made by AddToList.
+                s = (fileName.Substring(masterFilePathAbs.Length, fileName.Length - masterFilePathAbs.Length)).Replace('/', '\\').TrimStart('\\').ToLower();
                 if (!Contains(s) && !IsInList(s)) {
                     ListOfFiles.Items.Add(fileName);
                 }

@@ -91,6 +91,7 @@ namespace SymeDor
 			// 
 			// lbDownload
 			// 
+			this.lbDownload.ForeColor = System.Drawing.Color.White;
 			this.lbDownload.HorizontalScrollbar = true;
 			this.lbDownload.Location = new System.Drawing.Point(8, 112);
 			this.lbDownload.Name = "lbDownload";
