@@ -53,6 +53,10 @@ namespace HorizonsTests
                     Assert.True(File.Exists(Path.Combine(dir, kept)), kept);
                 }
                 window.Dispose();
+
+                // Without the no-delete list nothing is offered, rather than every file.
+                File.Delete(Path.Combine(dir, "version_info", "no_delete_list"));
+                Assert.Empty(((ListBox)Ui.Get(Load(dir), "ListOfFiles")).Items);
             }
         }
 

@@ -229,8 +229,11 @@ namespace HorizonsTests
 
         public void Dispose()
         {
-            process.Kill();
-            process.WaitForExit();
+            if (!process.HasExited)
+            {
+                process.Kill();
+                process.WaitForExit();
+            }
         }
     }
 }

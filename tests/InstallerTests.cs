@@ -64,6 +64,23 @@ namespace HorizonsTests
         }
 
         [Fact]
+        public void AnInstallWhoseScriptCannotRunIsNotReportedAsDone()
+        {
+            using (RegistryGuard registry = new RegistryGuard())
+            using (Answerer warnings = new Answerer("Installation Cancelled.", DialogResult.OK))
+            {
+                registry.Set("InstallDirectory", Files.TempDir());
+                Form1 form = new Form1();
+                form.Show();
+                Assert.True(Ui.PumpUntil(() => warnings.Count > 0, 20), "no warning that caspol.bat did not run");
+                Assert.False((bool)Ui.Get(form, "complete"));
+                Assert.Null(Ui.FindForm("Installation Successful"));
+                form.Dispose();
+                Application.DoEvents();
+            }
+        }
+
+        [Fact]
         public void EveryRotationIndexHasATipAndAnImage()
         {
             Form1 form = new Form1();

@@ -32,6 +32,7 @@ namespace HorizonsTests
                     new Served(@"launcher\patcher.dll", "the server's patcher"),
                     new Served("samecrc.bin", "SERVER", listed: "client"),
                     new Served("othercrc.bin", "server"),
+                    new Served("hoursoff.bin", "server"),
                     new Served(@"..\outside.bin", "outside"));
                 File.WriteAllText(Path.Combine(server.Root, "outside.bin"), "outside");
                 Local("wrongsize.bin", "short");
@@ -39,6 +40,7 @@ namespace HorizonsTests
                 Local("launcher/patcher.dll", "running");
                 Local("samecrc.bin", "client");
                 Local("othercrc.bin", "client");
+                Local("hoursoff.bin", "client", -120);
                 registry.Set("", Dir + @"\Horizons");
                 registry.Set("AltDisplayX", "40");
                 registry.Set("AltDisplayY", "30");
@@ -52,13 +54,14 @@ namespace HorizonsTests
             }
         }
 
-        // A local file whose time differs from the list's by half an hour, so its CRC32 is checked.
-        private void Local(string name, string content)
+        // A local file whose time differs from the list's (by half an hour unless given), so its
+        // CRC32 is checked.
+        private void Local(string name, string content, int minutes = -30)
         {
             string path = Path.Combine(Game, name);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, content);
-            File.SetLastWriteTimeUtc(path, DateTime.FromFileTimeUtc(Patcher.RemoteTime).AddMinutes(-30));
+            File.SetLastWriteTimeUtc(path, DateTime.FromFileTimeUtc(Patcher.RemoteTime).AddMinutes(minutes));
         }
 
         public string Read(string name)
@@ -118,6 +121,7 @@ namespace HorizonsTests
         {
             Assert.Equal("client", run.Read("samecrc.bin"));
             Assert.Equal("server", run.Read("othercrc.bin"));
+            Assert.Equal("server", run.Read("hoursoff.bin"));
         }
 
         [Fact]
@@ -130,16 +134,21 @@ namespace HorizonsTests
 
 namespace HorizonsTests
 {
-    // The rules that stop a patch before it fetches anything; each leaves its message in the window.
+    // The rules that stop or fail a patch, most leaving their message in the window, and the
+    // server folders it is given.
     public class PatchGuardTests
     {
-        private static List<string> Patch(string folder, string cancelOn, Action<HorizonsLauncher, RegistryGuard> arrange)
+        private static List<string> Patch(string folder, string cancelOn, Action<HorizonsLauncher, RegistryGuard> arrange, bool masterList = true)
         {
             string dir = Files.TempDir();
             using (RegistryGuard registry = new RegistryGuard())
             using (FtpServer server = new FtpServer())
             {
                 Patcher.LayOut(server.Root, "", "", new Served("plain.bin", "served plain"));
+                if (!masterList)
+                {
+                    File.Delete(Path.Combine(server.Root, "live", "version_info", "master_file_list"));
+                }
                 registry.Set("", dir + @"\" + folder);
                 Directory.CreateDirectory(Path.Combine(dir, folder));
                 HorizonsLauncher launcher = Patcher.AsForm1Does(server.Url);
@@ -176,6 +185,39 @@ namespace HorizonsTests
         {
             string message = "There isn't enough free disk space to patch and/or run the game. \nPlease free up some disk space and try updating again.";
             Assert.Contains(message, Patch("Horizons", message, (launcher, registry) => launcher.SetMinDiskFreeSpace(int.MaxValue)));
+        }
+
+        [Fact]
+        public void AMissingMasterListFailsThePatch()
+        {
+            Assert.Contains("Couldn't open the master file list", Patch("Horizons", null, delegate { }, false));
+        }
+
+        [Fact]
+        public void AServerLostDuringTheDownloadsFailsThePatch()
+        {
+            using (RegistryGuard registry = new RegistryGuard())
+            using (FtpServer server = new FtpServer())
+            {
+                string dir = Files.TempDir();
+                Patcher.LayOut(server.Root, "", "", new Served("plain.bin", "served plain"));
+                registry.Set("", dir + @"\Horizons");
+                HorizonsLauncher launcher = Patcher.AsForm1Does(server.Url);
+                launcher.DoMultiThread(true);
+                // The library's threaded download; the server goes as the first download starts.
+                Patcher.Run(launcher, "Now Downloading\nplain.bin.auc ", server.Dispose);
+                Assert.Equal("Failed", registry.Read(RegistryGuard.Key + @"\version", "failed_full_update"));
+            }
+        }
+
+        [Fact]
+        public void TheServerFoldersAreGivenTheirSeparators()
+        {
+            HorizonsLauncher launcher = new HorizonsLauncher();
+            launcher.SetHorizonsDirectory(@"live\patch");
+            launcher.SetHorizonsVersionDirectory("/version_info/");
+            Assert.Equal("/live/patch/", Ui.Get(launcher, "remoteHorizonsDirectory"));
+            Assert.Equal(@"version_info\", Ui.Get(launcher, "versionDirectory"));
         }
 
         [Fact]

@@ -40,8 +40,9 @@ namespace HorizonsTests
 
         // Setup, RunGame, then messages pumped until AllDone, and the patcher quit as Form1 does.
         // Returns every status line the window showed. The delete dialog is answered Cancel, the
-        // boxes OK, and the window's Cancel is clicked once the status cancelOn shows.
-        public static List<string> Run(HorizonsLauncher launcher, string cancelOn = null)
+        // boxes OK, and once the status cancelOn shows, onStatus runs (by default the window's
+        // Cancel is clicked).
+        public static List<string> Run(HorizonsLauncher launcher, string cancelOn = null, Action onStatus = null)
         {
             List<string> statuses = new List<string>();
             using (new Answerer("Delete Old Files", DialogResult.Cancel))
@@ -58,7 +59,7 @@ namespace HorizonsTests
                         statuses.Add(label.Text);
                         if (label.Text == cancelOn)
                         {
-                            Ui.Call(window, "button1_Click", null, EventArgs.Empty);
+                            (onStatus ?? (() => Ui.Call(window, "button1_Click", null, EventArgs.Empty)))();
                         }
                     };
                 }

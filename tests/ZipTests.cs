@@ -40,6 +40,21 @@ namespace HorizonsTests
         }
 
         [Fact]
+        public void UnZipCreatesTheFoldersOfItsEntries()
+        {
+            string dir = Files.TempDir();
+            using (ZipOutputStream zip = new ZipOutputStream(File.Create(Path.Combine(dir, "tree.zip"))))
+            {
+                zip.PutNextEntry(new ZipEntry("sub/"));
+                zip.PutNextEntry(new ZipEntry("sub/inner/data.bin"));
+                zip.Write(new byte[] { 4 }, 0, 1);
+            }
+
+            Assert.True(new SymeDor.ZipFile().UnZip(Path.Combine(dir, "tree.zip")));
+            Assert.Equal(new byte[] { 4 }, File.ReadAllBytes(Path.Combine(dir, "sub", "inner", "data.bin")));
+        }
+
+        [Fact]
         public void UnZipRefusesAnEntryOutsideTheFolder()
         {
             string dir = Files.TempDir();

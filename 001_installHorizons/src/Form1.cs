@@ -27,6 +27,8 @@ namespace installHorizons
 		private System.Windows.Forms.Label label1;
 		private bool complete;
 		private bool closed;
+		// Set while the Patch handler pumps messages, where (under Mono) an exit is lost.
+		private bool waiting;
 
 		private System.ComponentModel.Container components = null;
 		private string horizonsRegKeyName = @"Software\PrireLio\Horizons";
@@ -178,7 +180,9 @@ namespace installHorizons
 				Launcher.quitLauncher();
 			}
 
-			Application.Exit();
+			// Inside the Patch handler's wait, the exit comes when that wait ends.
+			if (!waiting)
+				Application.Exit();
 		}
 
 		//Load an image based on index
@@ -338,13 +342,22 @@ namespace installHorizons
 			// after it has finished.
 			object bWaitOnReturn = true;
 			String batPath = horizonsDir + @"\Install\caspol.bat";
-			// Any failure running the script is swallowed, and success is still reported below.
+			// A script that cannot be run leaves the install unfinished, and that is reported.
 			try
 			{
 				wsh.Run(batPath, ref windowStyle, ref bWaitOnReturn);
 			}
+			catch (System.Threading.ThreadAbortException)
+			{
+				// Closing the window aborts this thread while the script runs; the script did not fail.
+			}
 			catch (Exception)
 			{
+				this.Invoke((MethodInvoker)delegate
+				{
+					MessageBox.Show("Installation stopped before completion.  Please run the installer again.","Installation Cancelled.",MessageBoxButtons.OK,MessageBoxIcon.Warning);
+				});
+				return;
 			}
 
 			// Form1_Close and the Patch handler both read this flag, so it must be set before the
@@ -372,9 +385,13 @@ namespace installHorizons
 					// Next(1,32) returns 1 to 31, so tips[0] is never shown and the same index
 					// selects both tip and image.
 					doBox     = randomNum.Next(1,32);
-					lblTipsNorm.Text = tips[doBox];
-					StopBox(prevIndex);
-					setBox(doBox);
+					// The controls belong to the window's thread, so the swap runs there.
+					this.Invoke((MethodInvoker)delegate
+					{
+						lblTipsNorm.Text = tips[doBox];
+						StopBox(prevIndex);
+						setBox(doBox);
+					});
 					counter   = 0;
 				}
 				else
@@ -397,9 +414,20 @@ namespace installHorizons
 			label1.Visible            = false;
 			lblTipsNorm.Visible       = true;
 
-			// Patching waits until the install steps in RotateThread have finished.
-			while (!complete)
-				System.Threading.Thread.Sleep(1000);
+			// Patching waits until the install steps in RotateThread have finished, and the window
+			// keeps responding meanwhile; closing it ends the wait.
+			waiting = true;
+			while (!complete && !closed)
+			{
+				Application.DoEvents();
+				System.Threading.Thread.Sleep(100);
+			}
+			waiting = false;
+			if (closed)
+			{
+				Application.Exit();
+				return;
+			}
 
 			Launcher = new SymeDor.HorizonsLauncher();
 
@@ -461,13 +489,17 @@ namespace installHorizons
 					// while the patcher works, until it sets AllDone.
 					System.Threading.Thread.CurrentThread.Priority = System.Threading.ThreadPriority.Lowest;
 						
+					waiting = true;
 					while (!Launcher.AllDone)
 					{
 						Application.DoEvents();
 						System.Threading.Thread.Sleep(0);
 					}
+					waiting = false;
 
 					this.Form1_Close();
+					// After a close during the wait, Form1_Close has already run and left the exit.
+					Application.Exit();
 				}
 				else
 				{
@@ -537,8 +569,8 @@ namespace installHorizons
 			try
 			{
 				RegistryKey rk = Registry.LocalMachine;
-				RegistryKey subKey = rk.OpenSubKey(key);
-				return (String)subKey.GetValue(ValueOf, "");
+				using (RegistryKey subKey = rk.OpenSubKey(key))
+					return (String)subKey.GetValue(ValueOf, "");
 			}
 			catch
 			{
@@ -554,8 +586,8 @@ namespace installHorizons
 			try
 			{
 				RegistryKey rk  = Registry.LocalMachine;
-				RegistryKey subKey = rk.CreateSubKey(key);
-				subKey.SetValue(ValueOf, ThingToWrite);
+				using (RegistryKey subKey = rk.CreateSubKey(key))
+					subKey.SetValue(ValueOf, ThingToWrite);
 				return true;
 			}
 			catch

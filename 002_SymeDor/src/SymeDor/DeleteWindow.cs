@@ -222,8 +222,9 @@ namespace SymeDor {
             }
             catch (Exception ex) {
                 string err = ex.Message;
+                // Without both lists every file would be offered, so none is.
+                return;
             }
-            // Runs even when a read above threw, using whatever entries were loaded by then.
             ProcessDir(masterFilePathAbs);
         }
 
@@ -339,8 +340,8 @@ namespace SymeDor {
                 // Writing under HKLM usually needs admin rights. A failure goes to WriteStatus and
                 // returns false.
                 RegistryKey pLocalMachine = Registry.LocalMachine;
-                RegistryKey pHorizonsReg = pLocalMachine.CreateSubKey(horizonsRegKeyName);
-                pHorizonsReg.SetValue(ValueOf, ThingToWrite);
+                using (RegistryKey pHorizonsReg = pLocalMachine.CreateSubKey(horizonsRegKeyName))
+                    pHorizonsReg.SetValue(ValueOf, ThingToWrite);
                 return true;
             }
             catch (Exception ex) {
@@ -352,8 +353,8 @@ namespace SymeDor {
         protected string ReadRegValue(string ValueOf) {
             try {
                 RegistryKey pLocalMachine = Registry.LocalMachine;
-                RegistryKey pHorizonsReg = pLocalMachine.OpenSubKey(horizonsRegKeyName);
-                return (string)pHorizonsReg.GetValue(ValueOf);
+                using (RegistryKey pHorizonsReg = pLocalMachine.OpenSubKey(horizonsRegKeyName))
+                    return (string)pHorizonsReg.GetValue(ValueOf);
             }
             catch {
                 return "";

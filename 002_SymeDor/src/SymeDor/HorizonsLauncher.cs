@@ -127,16 +127,15 @@ namespace SymeDor
             if (NewLaunch != null)
             {
                 NewLaunch.NeedToQuit = true;
+                NewLaunch.Close();
             }
-
-            NewLaunch.Close();
         }
 
         public bool IsGameInstalled()
         {
             RegistryKey HKCU = Registry.LocalMachine;
-            RegistryKey HRKey = HKCU.OpenSubKey(horizonsRegKeyName);
-            gamePathNoExe = (string)HRKey.GetValue("");
+            using (RegistryKey HRKey = HKCU.OpenSubKey(horizonsRegKeyName))
+                gamePathNoExe = (string)HRKey.GetValue("");
             if (!StringEmpty(gamePathNoExe))
             {
                 gamePathNoExe.Replace("/", "\\");
@@ -177,8 +176,8 @@ namespace SymeDor
             try
             {
                 RegistryKey HKCU = Registry.LocalMachine;
-                RegistryKey HRKey = HKCU.OpenSubKey(key);
-                return (string)HRKey.GetValue(ValueOf);
+                using (RegistryKey HRKey = HKCU.OpenSubKey(key))
+                    return (string)HRKey.GetValue(ValueOf);
             }
             catch
             {
@@ -198,8 +197,8 @@ namespace SymeDor
             try
             {
                 RegistryKey HKCU = Registry.LocalMachine;
-                RegistryKey HRKey = HKCU.CreateSubKey(key);
-                HRKey.DeleteValue(ValueOf, false);
+                using (RegistryKey HRKey = HKCU.CreateSubKey(key))
+                    HRKey.DeleteValue(ValueOf, false);
             }
             catch (Exception ex)
             {
@@ -218,8 +217,8 @@ namespace SymeDor
             try
             {
                 RegistryKey HKCU = Registry.LocalMachine;
-                RegistryKey HRKey = HKCU.CreateSubKey(key);
-                HRKey.SetValue(ValueOf, ThingToWrite);
+                using (RegistryKey HRKey = HKCU.CreateSubKey(key))
+                    HRKey.SetValue(ValueOf, ThingToWrite);
 
                 return true;
             }
@@ -338,12 +337,12 @@ namespace SymeDor
             if (!StringEmpty(theDir))
             {
                 // Replace any backslashes with forward slashes
-                theDir.Replace(@"\", "/");
+                theDir = theDir.Replace(@"\", "/");
 
                 // make sure there is a slash at the beginning
                 if (!theDir.ToLower().StartsWith("/"))
                 {
-                    theDir.Insert(0, "/");
+                    theDir = theDir.Insert(0, "/");
                 }
 
                 // make sure there is a slash at the end
@@ -361,13 +360,13 @@ namespace SymeDor
             string theDir = dir;
             if (!StringEmpty(theDir))
             {
-                // Replace any backslashes with forward slashes
-                theDir.Replace("/", @"\");
+                // Replace any forward slashes with backslashes
+                theDir = theDir.Replace("/", @"\");
 
                 // make sure there isn't a slash at the beginning
                 if (theDir.ToLower().StartsWith(@"\"))
                 {
-                    theDir.Remove(0, 1);
+                    theDir = theDir.Remove(0, 1);
                 }
 
                 // make sure there is a slash at the end
@@ -1061,7 +1060,7 @@ namespace SymeDor
                     dlWinThread = StartThread(ThreadFunctions.LoaddeleteList, "DownloadWindowThread", ThreadPriority.Normal);
                     dlThread = StartThread(ThreadFunctions.NewLaunchStartDownloads, "DownloadThread", ThreadPriority.Normal);
                 }
-                StreamReader source1 = new StreamReader(masterFilePathAbs);
+                StreamReader source1 = File.Exists(masterFilePathAbs) && new FileInfo(masterFilePathAbs).Length > 0 ? new StreamReader(masterFilePathAbs) : null;
                 if (source1 != null)
                 {
                     //Read and toss first line that is a checksum for the file.
@@ -1085,6 +1084,7 @@ namespace SymeDor
 
                             if (NeedToQuit())
                             {
+                                source1.Close();
                                 return SafeReturn(DOWNLOAD_RESULT.DOWNLOAD_ABORTED, out resultText);
                             }
                             sField = source1.ReadLine();
@@ -1118,7 +1118,7 @@ namespace SymeDor
                         countTime = 0;
                     }
                     oldOldCount = oldCount;
-                    if (countTime >= 30 || NewLaunch.myFTP.HadError)
+                    if (countTime >= 30 || (NewLaunch.myFTP != null && NewLaunch.myFTP.HadError))
                     {
 
                         // we've waited too long and threads are getting lost perhaps.
@@ -1220,10 +1220,10 @@ namespace SymeDor
                     if (System.IO.File.Exists(localFilePath))
                     {
                         FileInfo myRef = new FileInfo(localFilePath);
-                        DateTime lFileTime = myRef.LastWriteTime;
+                        DateTime lFileTime = myRef.LastWriteTimeUtc;
                         long lSize = myRef.Length;
                         TimeSpan timeDiff = rFileTime.Subtract(lFileTime);
-                        isDefTime = ((timeDiff.Minutes > 5 || timeDiff.Minutes < -5));
+                        isDefTime = ((timeDiff.TotalMinutes > 5 || timeDiff.TotalMinutes < -5));
                         isDefSize = (lSize != remSize);
 
                         if (isDefTime && !isDefSize)
@@ -1437,7 +1437,7 @@ namespace SymeDor
                             countTime = 0;
                         }
                         oldOldCount = oldCount;
-                        if (countTime >= 30 || NewLaunch.myFTP.HadError)
+                        if (countTime >= 30 || (NewLaunch.myFTP != null && NewLaunch.myFTP.HadError))
                         {
                             try
                             {

@@ -45,6 +45,8 @@ namespace SymeDor
 			}
 			catch(Exception ex) 
 			{
+				StreamToZip.Close();
+				ZipFile.Close();
 				throw ex;
 			}
 			ZipStream.Finish();
@@ -58,6 +60,7 @@ namespace SymeDor
 		public bool UnZip(string FileToUnZip) 
 		{
             bool failed=false;
+			FileStream Writefile = null;
 			ZipInputStream unzip = new ZipInputStream(File.OpenRead(FileToUnZip));
 			try
 			{
@@ -76,11 +79,16 @@ namespace SymeDor
 							throw new IOException("The entry " + entry.Name + " lies outside the target folder.");
 						}
 
+						Directory.CreateDirectory(Path.GetDirectoryName(UnzipToFile));
+						if (entry.IsDirectory)
+						{
+							continue;
+						}
 						if (File.Exists(UnzipToFile))
 						{
 							File.Delete(UnzipToFile);
 						}
-						FileStream Writefile = new FileStream(UnzipToFile, System.IO.FileMode.CreateNew,System.IO.FileAccess.ReadWrite);
+						Writefile = new FileStream(UnzipToFile, System.IO.FileMode.CreateNew,System.IO.FileAccess.ReadWrite);
 						while (true)
 						{
 							count = unzip.Read(data, 0, data.Length);
@@ -100,6 +108,8 @@ namespace SymeDor
 				failed=false;
 				try 
 				{
+					if(Writefile!=null)
+						Writefile.Close();
 					if(unzip!=null)
 						unzip.Close();
 				}

@@ -175,7 +175,14 @@ namespace SymeDor
 			StatusArgs args = new StatusArgs(updateStatus, status1, updateStatus2, status2, relPath, addToaDownloaded, delFromlbDownload, addTolbDownload);
 			if (InvokeRequired)
 			{
-				Invoke((MethodInvoker)delegate { StatusChanged(args); });
+				try
+				{
+					Invoke((MethodInvoker)delegate { StatusChanged(args); });
+				}
+				catch (InvalidOperationException)
+				{
+					// The window was closed (quitLauncher) while a download went on.
+				}
 			}
 			else
 			{

@@ -27,12 +27,13 @@ namespace SymeDor
                 {
                     myFTP = new FTPClient(DownloadSiteInfo);
                     int retry = 0;
-                    while (!myFTP.login() && retry < 10)
+                    while (retry < 10 && !myFTP.login())
                     {
                         retry++;
                     }
                     if (retry == 10)
                     {
+                        FileError = true;
                         break;
                     }
 
@@ -103,7 +104,7 @@ namespace SymeDor
 			{
 				myFTP = new FTPClient(DownloadSiteInfo);
 				int retry =0;
-				while(!myFTP.login() && retry < 10)
+				while(retry < 10 && !myFTP.login())
 				{
 					retry++;
 				}
