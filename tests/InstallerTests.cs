@@ -32,7 +32,7 @@ namespace HorizonsTests
                 Assert.Contains(@"\Horizons\horizons.exe", link);
 
                 // Close after a finished install: no warning, and the window goes.
-                Ui.Call(form, "button4_Click", null, EventArgs.Empty);
+                Ui.Call(form, "btnCancelNor_Click", null, EventArgs.Empty);
                 Assert.True(Ui.PumpUntil(() => !form.Visible, 10));
                 Assert.Null(Ui.FindForm("Installation Cancelled."));
             }
@@ -53,7 +53,7 @@ namespace HorizonsTests
                 Assert.True(Ui.PumpUntil(() => File.Exists(Path.Combine(dir, "started"))));
                 using (Answerer warnings = new Answerer("Installation Cancelled.", DialogResult.OK))
                 {
-                    Ui.Call(form, "button4_Click", null, EventArgs.Empty);
+                    Ui.Call(form, "btnCancelNor_Click", null, EventArgs.Empty);
                     Application.DoEvents();
                     File.WriteAllText(Path.Combine(dir, "stop"), "");
                     Assert.True(warnings.Count > 0, "no warning that the install had not finished");

@@ -59,7 +59,7 @@ namespace HorizonsTests
                         statuses.Add(label.Text);
                         if (label.Text == cancelOn)
                         {
-                            (onStatus ?? (() => Ui.Call(window, "button1_Click", null, EventArgs.Empty)))();
+                            (onStatus ?? (() => Ui.Call(window, "btnCancel_Click", null, EventArgs.Empty)))();
                         }
                     };
                 }

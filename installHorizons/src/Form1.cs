@@ -88,14 +88,14 @@ namespace installHorizons
 			this.btnInstallNor.Name = "btnInstallNor";
 			this.btnInstallNor.TabIndex = 54;
 			this.btnInstallNor.Text = "Patch";
-			this.btnInstallNor.Click += new System.EventHandler(this.button3_Click);
+			this.btnInstallNor.Click += new System.EventHandler(this.btnInstallNor_Click);
 			this.btnCancelNor.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.btnCancelNor.ForeColor = System.Drawing.Color.White;
 			this.btnCancelNor.Location = new System.Drawing.Point(712, 640);
 			this.btnCancelNor.Name = "btnCancelNor";
 			this.btnCancelNor.TabIndex = 55;
 			this.btnCancelNor.Text = "Close";
-			this.btnCancelNor.Click += new System.EventHandler(this.button4_Click);
+			this.btnCancelNor.Click += new System.EventHandler(this.btnCancelNor_Click);
 			this.lblTipsNorm.ForeColor = System.Drawing.Color.White;
 			this.lblTipsNorm.Location = new System.Drawing.Point(0, 608);
 			this.lblTipsNorm.Name = "lblTipsNorm";
@@ -407,7 +407,7 @@ namespace installHorizons
 		}
 
 		//On Patch button click
-		private void button3_Click(object sender, System.EventArgs e)
+		private void btnInstallNor_Click(object sender, System.EventArgs e)
 		{
 			btnInstallNor.Enabled     = false;
 			btnInstallNor.Visible     = false;
@@ -509,7 +509,7 @@ namespace installHorizons
 		}
 
 		//On Close button click
-		private void button4_Click(object sender, System.EventArgs e)
+		private void btnCancelNor_Click(object sender, System.EventArgs e)
 		{
 			btnInstallNor.Enabled   = false;
 			btnInstallNor.Visible   = false;

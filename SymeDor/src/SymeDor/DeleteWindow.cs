@@ -254,7 +254,7 @@ namespace SymeDor {
 		/// Recursive walk that lists unprotected files. Errors on single entries are skipped, and
 		/// false is returned only if the outer loop itself fails.
 		/// </summary>
-		private bool RemoveFilesInDirectory(FileSystemInfo[] objectsToCheck) {
+		private bool ListFilesInDirectory(FileSystemInfo[] objectsToCheck) {
 			try {
                 string s;
 				for (int i = 0;i < objectsToCheck.Length; i++) {
@@ -265,7 +265,7 @@ namespace SymeDor {
 
 							FileSystemInfo[] subDirectoryInfos = deleteSubDirectoryInfo.GetFileSystemInfos();
 									
-							RemoveFilesInDirectory(subDirectoryInfos);
+							ListFilesInDirectory(subDirectoryInfos);
 						}
 						else if (File.Exists(s)) {
                             string relative = (s.Substring(masterFilePathAbs.Length, s.Length - masterFilePathAbs.Length)).ToLower();

@@ -133,8 +133,8 @@ namespace SymeDor
 
         public bool IsGameInstalled()
         {
-            RegistryKey HKCU = Registry.LocalMachine;
-            using (RegistryKey HRKey = HKCU.OpenSubKey(horizonsRegKeyName))
+            RegistryKey HKLM = Registry.LocalMachine;
+            using (RegistryKey HRKey = HKLM.OpenSubKey(horizonsRegKeyName))
                 gamePathNoExe = (string)HRKey.GetValue("");
             if (!StringEmpty(gamePathNoExe))
             {
@@ -175,8 +175,8 @@ namespace SymeDor
         {
             try
             {
-                RegistryKey HKCU = Registry.LocalMachine;
-                using (RegistryKey HRKey = HKCU.OpenSubKey(key))
+                RegistryKey HKLM = Registry.LocalMachine;
+                using (RegistryKey HRKey = HKLM.OpenSubKey(key))
                     return (string)HRKey.GetValue(ValueOf);
             }
             catch
@@ -196,8 +196,8 @@ namespace SymeDor
         {
             try
             {
-                RegistryKey HKCU = Registry.LocalMachine;
-                using (RegistryKey HRKey = HKCU.CreateSubKey(key))
+                RegistryKey HKLM = Registry.LocalMachine;
+                using (RegistryKey HRKey = HKLM.CreateSubKey(key))
                     HRKey.DeleteValue(ValueOf, false);
             }
             catch (Exception ex)
@@ -216,8 +216,8 @@ namespace SymeDor
         {
             try
             {
-                RegistryKey HKCU = Registry.LocalMachine;
-                using (RegistryKey HRKey = HKCU.CreateSubKey(key))
+                RegistryKey HKLM = Registry.LocalMachine;
+                using (RegistryKey HRKey = HKLM.CreateSubKey(key))
                     HRKey.SetValue(ValueOf, ThingToWrite);
 
                 return true;

@@ -59,7 +59,7 @@ namespace SymeDor
 		/// <returns/> true if successful else false if an exception occurred
 		public bool UnZip(string FileToUnZip) 
 		{
-            bool failed=false;
+            bool succeeded=false;
 			FileStream Writefile = null;
 			ZipInputStream unzip = new ZipInputStream(File.OpenRead(FileToUnZip));
 			try
@@ -70,7 +70,7 @@ namespace SymeDor
 					ZipEntry entry;
 					while ((entry = unzip.GetNextEntry()) != null) 
 					{
-                        failed = true;
+                        succeeded = true;
 						int count = 2048;
 						byte[] data = new byte[2048];
 						string UnzipToFile = Path.GetDirectoryName(FileToUnZip) + @"\" + entry.Name;
@@ -105,7 +105,7 @@ namespace SymeDor
 			}
 			catch
 			{
-				failed=false;
+				succeeded=false;
 				try 
 				{
 					if(Writefile!=null)
@@ -117,7 +117,7 @@ namespace SymeDor
 				{}
 			}
 
-			return failed;
+			return succeeded;
 		}
 
 		private static bool IsInsideFolder(string folder, string path)

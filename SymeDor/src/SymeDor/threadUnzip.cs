@@ -21,13 +21,13 @@ namespace SymeDor
 		public bool UncompressAndDelete()
 		{
 			ZipFile extractFile = new ZipFile();
-			bool finishedStep1 = !extractFile.UnZip(LocPath);
-			if (!finishedStep1)
+			bool unzipFailed = !extractFile.UnZip(LocPath);
+			if (!unzipFailed)
 			{
 				System.IO.File.SetLastWriteTime(LocPath.Substring(0,LocPath.Length-compressedExt.Length),fileTime);
 			}
 			System.IO.File.Delete(LocPath);
-			return !finishedStep1;
+			return !unzipFailed;
 		}
 	}
 }

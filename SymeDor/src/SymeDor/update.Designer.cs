@@ -16,8 +16,8 @@ namespace SymeDor
 		private System.Windows.Forms.ListBox lbDownload;
 		private System.Windows.Forms.Label lblStatus1;
 		private System.Windows.Forms.Label lblStatus2;
-		private System.Windows.Forms.Button button1;
-		private System.Windows.Forms.Button button2;
+		private System.Windows.Forms.Button btnCancel;
+		private System.Windows.Forms.Button btnMinimize;
 		private System.ComponentModel.Container components = null;
 
 		private ArrayList aDownloaded = new ArrayList();
@@ -65,8 +65,8 @@ namespace SymeDor
 			this.lbDownload = new System.Windows.Forms.ListBox();
 			this.progressBar1 = new System.Windows.Forms.ProgressBar();
 			this.progressBar2 = new System.Windows.Forms.ProgressBar();
-			this.button1 = new System.Windows.Forms.Button();
-			this.button2 = new System.Windows.Forms.Button();
+			this.btnCancel = new System.Windows.Forms.Button();
+			this.btnMinimize = new System.Windows.Forms.Button();
 			this.SuspendLayout();
 			// 
 			// lblStatus1
@@ -76,8 +76,8 @@ namespace SymeDor
 			this.lblStatus1.Name = "lblStatus1";
 			this.lblStatus1.Size = new System.Drawing.Size(424, 48);
 			this.lblStatus1.TabIndex = 0;
-			this.lblStatus1.MouseDown += new System.Windows.Forms.MouseEventHandler(this.Form1_MouseDown);
-			this.lblStatus1.MouseMove += new System.Windows.Forms.MouseEventHandler(this.Form1_MouseMove);
+			this.lblStatus1.MouseDown += new System.Windows.Forms.MouseEventHandler(this.update_MouseDown);
+			this.lblStatus1.MouseMove += new System.Windows.Forms.MouseEventHandler(this.update_MouseMove);
 			// 
 			// lblStatus2
 			// 
@@ -86,8 +86,8 @@ namespace SymeDor
 			this.lblStatus2.Name = "lblStatus2";
 			this.lblStatus2.Size = new System.Drawing.Size(424, 48);
 			this.lblStatus2.TabIndex = 1;
-			this.lblStatus2.MouseDown += new System.Windows.Forms.MouseEventHandler(this.Form1_MouseDown);
-			this.lblStatus2.MouseMove += new System.Windows.Forms.MouseEventHandler(this.Form1_MouseMove);
+			this.lblStatus2.MouseDown += new System.Windows.Forms.MouseEventHandler(this.update_MouseDown);
+			this.lblStatus2.MouseMove += new System.Windows.Forms.MouseEventHandler(this.update_MouseMove);
 			// 
 			// lbDownload
 			// 
@@ -116,25 +116,25 @@ namespace SymeDor
 			this.progressBar2.Visible = false;
 			this.progressBar2.Click += new System.EventHandler(this.progressBar2_Click);
 			// 
-			// button1
+			// btnCancel
 			// 
-			this.button1.ForeColor = System.Drawing.Color.White;
-			this.button1.Location = new System.Drawing.Point(372, 264);
-			this.button1.Name = "button1";
-			this.button1.Size = new System.Drawing.Size(60, 23);
-			this.button1.TabIndex = 5;
-			this.button1.Text = "Cancel";
-			this.button1.Click += new System.EventHandler(this.button1_Click);
+			this.btnCancel.ForeColor = System.Drawing.Color.White;
+			this.btnCancel.Location = new System.Drawing.Point(372, 264);
+			this.btnCancel.Name = "btnCancel";
+			this.btnCancel.Size = new System.Drawing.Size(60, 23);
+			this.btnCancel.TabIndex = 5;
+			this.btnCancel.Text = "Cancel";
+			this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
 			// 
-			// button2
+			// btnMinimize
 			// 
-			this.button2.ForeColor = System.Drawing.Color.White;
-			this.button2.Location = new System.Drawing.Point(304, 264);
-			this.button2.Name = "button2";
-			this.button2.Size = new System.Drawing.Size(64, 23);
-			this.button2.TabIndex = 6;
-			this.button2.Text = "Minimize";
-			this.button2.Click += new System.EventHandler(this.button2_Click);
+			this.btnMinimize.ForeColor = System.Drawing.Color.White;
+			this.btnMinimize.Location = new System.Drawing.Point(304, 264);
+			this.btnMinimize.Name = "btnMinimize";
+			this.btnMinimize.Size = new System.Drawing.Size(64, 23);
+			this.btnMinimize.TabIndex = 6;
+			this.btnMinimize.Text = "Minimize";
+			this.btnMinimize.Click += new System.EventHandler(this.btnMinimize_Click);
 			// 
 			// update
 			// 
@@ -146,18 +146,18 @@ namespace SymeDor
 			this.Controls.Add(this.lbDownload);
 			this.Controls.Add(this.progressBar1);
 			this.Controls.Add(this.progressBar2);
-			this.Controls.Add(this.button1);
-			this.Controls.Add(this.button2);
+			this.Controls.Add(this.btnCancel);
+			this.Controls.Add(this.btnMinimize);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
 			this.Name = "update";
 			this.Text = "Horizons Patcher";
-			this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.Form1_MouseDown);
-			this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.Form1_MouseMove);
+			this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.update_MouseDown);
+			this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.update_MouseMove);
 			this.ResumeLayout(false);
 
 		}
 
-		private void Form1_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
+		private void update_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
 			mouse_offset = new Point(-e.X, -e.Y);
 		}

@@ -224,13 +224,13 @@ namespace SymeDor
 
 		}
 		
-		private void button1_Click(object sender, System.EventArgs e)
+		private void btnCancel_Click(object sender, System.EventArgs e)
 		{
             NeedToQuit = true;
             DoActualStatusChanged(false, "", true, "Closing Window, Please Wait.", "", 0, false, false, false);
 		}
 
-		private void button2_Click(object sender, System.EventArgs e)
+		private void btnMinimize_Click(object sender, System.EventArgs e)
 		{
             this.WindowState = FormWindowState.Minimized;
 		}
@@ -240,7 +240,7 @@ namespace SymeDor
 		
 		}
 
-		private void Form1_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
+		private void update_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
 			if (e.Button == System.Windows.Forms.MouseButtons.Left) 
 			{
