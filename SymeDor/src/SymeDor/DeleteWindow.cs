@@ -204,7 +204,6 @@ namespace SymeDor {
                     //Read Master VERSION line (should always be first line)
                     string s = fstreamReadedMast.ReadLine();
                     s = s.Trim();
-                    string[] t = s.Split(new char[] { '=' });
 
                     //load normal files
                     s = fstreamReadedMast.ReadLine();
@@ -220,8 +219,7 @@ namespace SymeDor {
                     fstreamReadedMast.Close();
                 }
             }
-            catch (Exception ex) {
-                string err = ex.Message;
+            catch (Exception) {
                 // Without both lists every file would be offered, so none is.
                 return;
             }

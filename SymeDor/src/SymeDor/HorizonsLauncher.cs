@@ -200,9 +200,8 @@ namespace SymeDor
                 using (RegistryKey HRKey = HKLM.CreateSubKey(key))
                     HRKey.DeleteValue(ValueOf, false);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                String errorMessage = ex.Message;
                 // just returning is probably better than doing something with exception
             }
         }
@@ -410,7 +409,7 @@ namespace SymeDor
         {
             try
             {
-                minDiskSpaceToRun = Convert.ToInt64(inValue);
+                minDiskSpaceToRun = inValue;
             }
             catch
             {
@@ -442,8 +441,7 @@ namespace SymeDor
                 PostWindowMessage("Horizons is not currently installed.  Please install Horizons before running the updater.");
             }
 
-            string returnValue = string.Format("{0}", 0);
-            return returnValue;
+            return string.Format("{0}", 0);
         }
 
         //This function is on it's own thread, it's entire reason for existance is to make sure only one game instance is running s a time.
@@ -650,7 +648,6 @@ namespace SymeDor
             }
             else
             {
-                string message2 = string.Format("Update Successful");
                 DeleteRegValue(versionRegKeyName, failedFullUpdateName);
             }
 
@@ -699,9 +696,8 @@ namespace SymeDor
                     patcherMutex = null;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string errorMessage = ex.Message;
                 // Ignore all mutex exceptions since the software is closing
             }
 
@@ -712,9 +708,8 @@ namespace SymeDor
                     gameinstanceMutex = null;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string errorMessage = ex.Message;
                 // Ignore all mutex exceptions since the software is closing
             }
 
@@ -1066,7 +1061,6 @@ namespace SymeDor
                     //Read and toss first line that is a checksum for the file.
                     string sField = source1.ReadLine();
                     sField = sField.Trim();
-                    string[] cs = sField.Split('=');
 
                     sField = source1.ReadLine();
 
@@ -1279,9 +1273,8 @@ namespace SymeDor
                     }
                 }
             }
-            catch (System.Exception ae)
+            catch (System.Exception)
             {
-                String lder = ae.Message;
             }
             return false;
         }
